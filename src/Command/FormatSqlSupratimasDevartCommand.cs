@@ -44,5 +44,13 @@ namespace AltaRix.Supratimas.Vsix.Command
                 "https://www.devart.com/dbforge/sql/sqlcomplete/");
         }
 
+        /// <summary>
+        /// The reply body is the formatted SQL.
+        /// </summary>
+        protected override string ParseOutput(string output)
+        {
+            return output;
+        }
+
     }
 }
