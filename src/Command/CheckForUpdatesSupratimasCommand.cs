@@ -64,7 +64,7 @@ namespace AltaRix.Supratimas.Vsix.Command
                 });
                 return;
             }
-            package.UpdateManager.CheckForUpdates();
+            CheckForUpdates();
         }
 
         public void CheckForUpdates()
