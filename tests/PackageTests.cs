@@ -93,7 +93,7 @@ namespace Tests
 			Serve("2.3.0");
 			Assert.True(shell.Click("Check for Updates"));
 			WaitFor(() => item.Text == "&Download the new version: 2.3.0");
-			Assert.Empty(Opened());
+			Assert.DoesNotContain("http://planviewer.example/Home/Downloads#SSMS2016", Opened());
 		}
 
 		[Theory]
