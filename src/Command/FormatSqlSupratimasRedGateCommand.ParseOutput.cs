@@ -15,9 +15,10 @@ namespace AltaRix.Supratimas.Vsix.Command
 		{
 			// The callback prefix and the closing parenthesis are dropped, the three labels quoted.
 			var json = transformRegex.Replace(output, m => m.Value.EndsWith(":") ? $"\"{m.Value.TrimEnd(':')}\":" : String.Empty);
-			var reply = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json);
+			var serializer = new JavaScriptSerializer();
+			var reply = serializer.Deserialize<Dictionary<string, object>>(json);
 			if (reply["Errors"] is ICollection errors && errors.Count > 0)
-				throw new FormatException(new JavaScriptSerializer().Serialize(errors));
+				throw new FormatException(serializer.Serialize(errors));
 			return (string)reply["PlainText"];
 		}
 	}

@@ -121,7 +121,10 @@ namespace Stubs
 		public bool Click(string text)
 		{
 			var command = Command(text);
-			if (command == null || command.OleStatus == 0 || !command.Enabled)
+			if (command == null)
+				return false;
+			_ = command.OleStatus;
+			if (!command.Enabled)
 				return false;
 			command.Invoke();
 			return true;
@@ -132,6 +135,7 @@ namespace Stubs
 			foreach (var button in Menu)
 			{
 				var command = Command(button.Text);
+				// Reading OleStatus runs the item's status query.
 				_ = command.OleStatus;
 				Console.WriteLine($"  {(String.IsNullOrEmpty(command.Text) ? button.Text : command.Text)}  enabled={command.Enabled} checked={command.Checked}");
 			}
