@@ -40,9 +40,9 @@ namespace AltaRix.Supratimas.Vsix
 
 		public bool NewVersionIsAvailable
 		{
-			// Ordinal, case-insensitive string comparison. With "2.2.0" against "2.3.0" this is
-			// true. It is false until a fetch succeeds.
-			get { return !String.IsNullOrWhiteSpace(AvailableVersion) && String.Compare(CurrentVersion, AvailableVersion, StringComparison.OrdinalIgnoreCase) < 0; }
+			// Compared as version numbers: "2.10.0" is newer than "2.2.0". It is false until a fetch
+			// succeeds.
+			get { return !String.IsNullOrWhiteSpace(AvailableVersion) && Version.TryParse(AvailableVersion, out var available) && new Version(CurrentVersion) < available; }
 		}
 
 		public string CurrentVersion
@@ -57,9 +57,10 @@ namespace AltaRix.Supratimas.Vsix
 		{
 			try
 			{
-				var http = new HttpClient();
-				// On failure the error is logged and AvailableVersion keeps its previous value.
-				AvailableVersion = await http.GetStringAsync("http://www.planviewer.example/version.txt");
+				using (var http = new HttpClient())
+					// On failure the error is logged and AvailableVersion keeps its previous value; a
+					// trailing line break is dropped.
+					AvailableVersion = (await http.GetStringAsync("http://www.planviewer.example/version.txt")).Trim();
 			}
 			catch (Exception ex)
 			{

@@ -71,25 +71,31 @@ namespace Tests
 			Assert.Contains("http://product-help.example", Opened());
 		}
 
-		[Fact]
-		public void NewerVersionTurnsTheUpdateItemIntoTheDownloadLink()
+		[Theory]
+		[InlineData("2.3.0")]
+		[InlineData("2.10.0")]
+		public void NewerVersionTurnsTheUpdateItemIntoTheDownloadLink(string version)
 		{
-			Serve("2.3.0");
+			Serve(version);
 			var shell = Load();
-			WaitFor(() => shell.Command("Check for Updates").Text == "&Download the new version: 2.3.0");
+			WaitFor(() => shell.Command("Check for Updates").Text == $"&Download the new version: {version}");
 			WaitFor(() => !shell.Package.UpdateManager.CheckinProgress);
 			Assert.True(shell.Package.UpdateManager.NewVersionIsAvailable);
 			Assert.True(shell.Click("Check for Updates"));
 			Assert.Contains("http://planviewer.example/Home/Downloads#SSMS2016", Opened());
 		}
 
-		[Fact]
-		public void CurrentVersionKeepsTheCheckAndInvokingItChecksAgain()
+		[Theory]
+		[InlineData("2.2.0")]
+		[InlineData("2.2.0\n")]
+		public void CurrentVersionKeepsTheCheckAndInvokingItChecksAgain(string version)
 		{
-			Serve("2.2.0");
+			Serve(version);
 			var shell = Load();
 			var item = shell.Command("Check for Updates");
 			WaitFor(() => item.Text == "&Check for Updates" && item.Enabled);
+			WaitFor(() => !shell.Package.UpdateManager.CheckinProgress);
+			Assert.False(shell.Package.UpdateManager.NewVersionIsAvailable);
 			Serve("2.3.0");
 			Assert.True(shell.Click("Check for Updates"));
 			WaitFor(() => item.Text == "&Download the new version: 2.3.0");

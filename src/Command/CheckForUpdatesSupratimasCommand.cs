@@ -81,7 +81,7 @@ namespace AltaRix.Supratimas.Vsix.Command
 
         public bool NewVersionIsAvailable
         {
-            get { return !String.IsNullOrWhiteSpace(AvailableVersion) && String.Compare(CurrentVersion, AvailableVersion, StringComparison.OrdinalIgnoreCase) < 0; }
+            get { return !String.IsNullOrWhiteSpace(AvailableVersion) && Version.TryParse(AvailableVersion, out var available) && new Version(CurrentVersion) < available; }
         }
 
         public string CurrentVersion
@@ -99,8 +99,8 @@ namespace AltaRix.Supratimas.Vsix.Command
                 // The item is disabled while fetching, so it cannot be clicked during a check.
                 MenuCommand.Text = CheckingText;
                 MenuCommand.Enabled = false;
-                var http = new HttpClient();
-                AvailableVersion = await http.GetStringAsync("http://planviewer.example/api/Downloads/ssms2016/current/version");
+                using (var http = new HttpClient())
+                    AvailableVersion = (await http.GetStringAsync("http://planviewer.example/api/Downloads/ssms2016/current/version")).Trim();
             }
             catch (Exception ex)
             {

@@ -19,13 +19,18 @@ namespace AltaRix.Supratimas.Vsix.Command
 
         private bool didPromo;
 
+        /// <summary>
+        /// Holds the promo timer, so it is not collected before it fires.
+        /// </summary>
+        private Timer promoTimer;
+
         public abstract string Format(string text);
 
         protected abstract string ParseOutput(string output);
 
         /// <summary>
-        /// One client per command instance, created on first use; gzip and deflate replies are
-        /// decompressed by the handler.
+        /// One client per command instance, created on first use; it asks only for the gzip and
+        /// deflate replies that the handler decompresses.
         /// </summary>
         protected Lazy<HttpClient> HttpClient = new Lazy<HttpClient>(() =>
         {
@@ -34,7 +39,7 @@ namespace AltaRix.Supratimas.Vsix.Command
                 AutomaticDecompression = DecompressionMethods.Deflate | DecompressionMethods.GZip
             });
             client.DefaultRequestHeaders.Accept.ParseAdd("*/*");
-            client.DefaultRequestHeaders.AcceptEncoding.ParseAdd("gzip, deflate, br");
+            client.DefaultRequestHeaders.AcceptEncoding.ParseAdd("gzip, deflate");
             client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (Macintosh; Intel Mac OS X 10_12_5) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/59.0.3071.115 Safari/537.36");
             return client;
 
@@ -79,8 +84,7 @@ namespace AltaRix.Supratimas.Vsix.Command
             if (!didPromo)
             {
                 didPromo = true;
-                // ReSharper disable once ObjectCreationAsStatement
-                new Timer(o =>
+                promoTimer = new Timer(o =>
                 {
 
                     Process.Start(new ProcessStartInfo(promo)

@@ -5,6 +5,7 @@ using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
@@ -50,7 +51,7 @@ namespace Stubs
 			try
 			{
 				Stream stream = client.GetStream();
-				var (method, target, body) = Read(stream);
+				var (method, target, body, brotli) = Read(stream);
 				if (method == "CONNECT")
 				{
 					Write(stream, "200 Connection established", null, null);
@@ -58,10 +59,10 @@ namespace Stubs
 					tls.AuthenticateAsServer(certificate);
 					stream = tls;
 					string path;
-					(method, path, body) = Read(stream);
+					(method, path, body, brotli) = Read(stream);
 					target = $"https://{target.Split(':')[0]}{path}";
 				}
-				Answer(stream, method, new Uri(target), HttpUtility.ParseQueryString(body));
+				Answer(stream, method, new Uri(target), HttpUtility.ParseQueryString(body), brotli);
 				stream.Flush();
 			}
 			catch (Exception ex)
@@ -71,28 +72,28 @@ namespace Stubs
 			}
 		}
 
-		private void Answer(Stream stream, string method, Uri uri, System.Collections.Specialized.NameValueCollection form)
+		private void Answer(Stream stream, string method, Uri uri, System.Collections.Specialized.NameValueCollection form, bool brotli)
 		{
 			var json = new JavaScriptSerializer();
 			if (method == "GET" && (uri.AbsoluteUri == "http://planviewer.example/api/Downloads/ssms2016/current/version" || uri.AbsoluteUri == "http://www.planviewer.example/version.txt"))
-				Write(stream, "200 OK", "text/plain", version);
+				Write(stream, "200 OK", "text/plain", version, brotli);
 			else if (method == "POST" && uri.Host == "format-sql.com" && uri.AbsolutePath == "/Embed")
 			{
 				var sql = Format(form["sql"], out var errors);
 				var callback = HttpUtility.ParseQueryString(uri.Query)["callback"];
 				Write(stream, "200 OK", "application/javascript",
-					$"{callback}({{Html:{json.Serialize(WebUtility.HtmlEncode(sql))},Errors:{json.Serialize(errors)},PlainText:{json.Serialize(sql)}}})");
+					$"{callback}({{Html:{json.Serialize(WebUtility.HtmlEncode(sql))},Errors:{json.Serialize(errors)},PlainText:{json.Serialize(sql)}}})", brotli);
 			}
 			else if (method == "POST" && uri.Host == "sql-format.com" && uri.AbsolutePath == "/")
 			{
 				var sql = Format(form["text"], out var errors);
 				if (errors.Count == 0)
-					Write(stream, "200 OK", "text/plain", sql);
+					Write(stream, "200 OK", "text/plain", sql, brotli);
 				else
-					Write(stream, "400 Bad Request", "text/plain", String.Join("\n", errors));
+					Write(stream, "400 Bad Request", "text/plain", String.Join("\n", errors), brotli);
 			}
 			else
-				Write(stream, "404 Not Found", "text/plain", "Not found");
+				Write(stream, "404 Not Found", "text/plain", "Not found", brotli);
 		}
 
 		private static string Format(string sql, out List<string> errors)
@@ -105,8 +106,11 @@ namespace Stubs
 			return text;
 		}
 
-		/// <summary>Reads one request: its method, target and body (answering an expected 100-continue).</summary>
-		private static (string Method, string Target, string Body) Read(Stream stream)
+		/// <summary>
+		/// Reads one request: its method, target, body and whether it accepts brotli (answering an
+		/// expected 100-continue).
+		/// </summary>
+		private static (string Method, string Target, string Body, bool Brotli) Read(Stream stream)
 		{
 			var head = new List<byte>();
 			while (head.Count < 4 || head[head.Count - 1] != '\n' || head[head.Count - 3] != '\n')
@@ -125,14 +129,24 @@ namespace Stubs
 				if ((n = stream.Read(body, read, body.Length - read)) == 0)
 					throw new EndOfStreamException();
 			var request = lines[0].Split(' ');
-			return (request[0], request[1], Encoding.UTF8.GetString(body));
+			var brotli = headers.TryGetValue("accept-encoding", out var encodings) && encodings.Split(',').Any(e => e.Trim() == "br");
+			return (request[0], request[1], Encoding.UTF8.GetString(body), brotli);
 		}
 
-		private static void Write(Stream stream, string status, string type, string body)
+		/// <summary>Writes one reply, its body brotli-encoded where the request accepts that.</summary>
+		private static void Write(Stream stream, string status, string type, string body, bool brotli = false)
 		{
 			var content = Encoding.UTF8.GetBytes(body ?? "");
+			if (brotli)
+			{
+				// Mono's System.IO.Compression holds a BrotliStream that the net48 reference assemblies don't name.
+				var encoded = new MemoryStream();
+				using (var encoder = (Stream)Activator.CreateInstance(typeof(ZipArchive).Assembly.GetType("System.IO.Compression.BrotliStream"), encoded, CompressionMode.Compress))
+					encoder.Write(content, 0, content.Length);
+				content = encoded.ToArray();
+			}
 			var head = type == null ? $"HTTP/1.1 {status}\r\n\r\n"
-				: $"HTTP/1.1 {status}\r\nContent-Type: {type}; charset=utf-8\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n";
+				: $"HTTP/1.1 {status}\r\nContent-Type: {type}; charset=utf-8\r\n{(brotli ? "Content-Encoding: br\r\n" : "")}Content-Length: {content.Length}\r\nConnection: close\r\n\r\n";
 			stream.Write(Encoding.ASCII.GetBytes(head), 0, head.Length);
 			stream.Write(content, 0, content.Length);
 		}
