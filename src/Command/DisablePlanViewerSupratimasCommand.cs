@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.Design;
 
 namespace AltaRix.Supratimas.Vsix.Command
 {
@@ -40,7 +39,7 @@ namespace AltaRix.Supratimas.Vsix.Command
         /// <param name="e">Event args.</param>
         protected override void MenuItemCallback(object sender, EventArgs e)
         {
-            ((MenuCommand)MenuCommand).Checked = Package.DisablePlanViewer = !Package.DisablePlanViewer;
+            MenuCommand.Checked = Package.DisablePlanViewer = !Package.DisablePlanViewer;
         }
     }
 }

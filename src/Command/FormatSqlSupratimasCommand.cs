@@ -114,8 +114,7 @@ namespace AltaRix.Supratimas.Vsix.Command
                 {
                     var result = response.Content.ReadAsStringAsync().Result;
                     Log.Debug($"Response :\r\n{result}");
-                    var newText = ParseOutput(result);
-                    return newText;
+                    return ParseOutput(result);
                 }
                 // A non-success status and an exception both end by returning the original text.
                 dialog.UpdateProgress("Service is not available", "Error",

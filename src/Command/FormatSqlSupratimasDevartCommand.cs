@@ -37,7 +37,7 @@ namespace AltaRix.Supratimas.Vsix.Command
             // network access and the SQL leaves the machine. The first two arguments give the same
             // address, once as a string and once as a Uri.
             return FormatRemotely(
-                $"https://sql-format.com", 
+                "https://sql-format.com", 
                 new Uri("https://sql-format.com"), 
                 "text", 
                 text,

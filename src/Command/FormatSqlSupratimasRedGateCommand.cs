@@ -14,8 +14,7 @@ namespace AltaRix.Supratimas.Vsix.Command
 
         public static FormatSqlSupratimasCommand Initialize(SupratimasPackage package)
 		{
-			var instance = new FormatSqlSupratimasRedGateCommand(package, 4192);
-			return instance;
+			return new FormatSqlSupratimasRedGateCommand(package, 4192);
 		}
         /// <summary>
         /// Matches the callback prefix, the Html:, Errors: and PlainText: labels, and a trailing

@@ -26,7 +26,7 @@ namespace AltaRix.Supratimas.Vsix.Command
         public static OpenWorkspaceSupratimasCommand Initialize(SupratimasPackage package)
         {
             // 4096 must match this command's ID in the command table file. Each command class uses
-            // a distinct ID: 4096, 4112, 4160 and 4193.
+            // a distinct ID: 4096, 4112, 4128, 4160, 4192 and 4193.
             return new OpenWorkspaceSupratimasCommand(package, 4096);
         }
 
