@@ -80,7 +80,7 @@ namespace AltaRix.Supratimas.Vsix.Command
         protected string FormatRemotely(string name, Uri uri, string parameterName, string text, string promo)
         {
             // The promo page opens once per command instance, five seconds after the first format;
-            // a period of -1 ms means the timer fires only once.
+            // an infinite period means the timer fires only once.
             if (!didPromo)
             {
                 didPromo = true;
@@ -92,7 +92,7 @@ namespace AltaRix.Supratimas.Vsix.Command
                         UseShellExecute = true
                     });
 
-                }, null, TimeSpan.FromSeconds(5), TimeSpan.FromMilliseconds(-1));
+                }, null, TimeSpan.FromSeconds(5), Timeout.InfiniteTimeSpan);
             }
 
             Package.DialogFactory.CreateInstance(out IVsThreadedWaitDialog2 dialog);
