@@ -28,12 +28,12 @@ namespace AltaRix.Supratimas.Vsix
 		public void CheckForUpdates()
 		{
 			// Only one fetch runs at a time, and a call made while one is pending is ignored.
-			if (CheckinProgress)
+			if (CheckInProgress)
 				return;
 			checkTask = Task.Run(async () => { await GetVersion(); });
 		}
 
-		public bool CheckinProgress
+		public bool CheckInProgress
 		{
 			get { return checkTask != null && !checkTask.IsCompleted; }
 		}

@@ -79,7 +79,7 @@ namespace Tests
 			Serve(version);
 			var shell = Load();
 			WaitFor(() => shell.Command("Check for Updates").Text == $"&Download the new version: {version}");
-			WaitFor(() => !shell.Package.UpdateManager.CheckinProgress);
+			WaitFor(() => !shell.Package.UpdateManager.CheckInProgress);
 			Assert.True(shell.Package.UpdateManager.NewVersionIsAvailable);
 			Assert.True(shell.Click("Check for Updates"));
 			Assert.Contains("http://planviewer.example/Home/Downloads#SSMS2016", Opened());
@@ -94,7 +94,7 @@ namespace Tests
 			var shell = Load();
 			var item = shell.Command("Check for Updates");
 			WaitFor(() => item.Text == "&Check for Updates" && item.Enabled);
-			WaitFor(() => !shell.Package.UpdateManager.CheckinProgress);
+			WaitFor(() => !shell.Package.UpdateManager.CheckInProgress);
 			Assert.False(shell.Package.UpdateManager.NewVersionIsAvailable);
 			Serve("2.3.0");
 			Assert.True(shell.Click("Check for Updates"));

@@ -69,12 +69,12 @@ namespace AltaRix.Supratimas.Vsix.Command
 
         public void CheckForUpdates()
         {
-            if (CheckinProgress)
+            if (CheckInProgress)
                 return;
             checkTask = Task.Run(async () => { await GetVersion(); });
         }
 
-        public bool CheckinProgress
+        public bool CheckInProgress
         {
             get { return checkTask != null && !checkTask.IsCompleted; }
         }
